@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 
 using winVEXOSUtil.Properties;
@@ -10,6 +13,65 @@ namespace winVEXOSUtil
 {
     public partial class frmMiniMainForm : Form
     {
+        private enum UIState
+        {
+            WebSearch, NoWeb, UtilNeedsUpdate, UtilUpdateDownloading, DownloadError, ConnectDevice, V2SelectUI,
+            V1AdvUpdating, V2AdvUpdating, V1AdvLostPower, V2AdvLostPower, V1AdvUpToDate, V2AdvUpToDate
+        }
+
+        private UIState state = UIState.WebSearch;
+        private bool advancedMode;
+        private bool Token;
+        private bool skipFirmwareV2;
+        private readonly PictureBox[] portImages = new PictureBox[12];
+        // The latest package downloaded for each product code.
+        private readonly Dictionary<string, string> latestFWFiles = new Dictionary<string, string>();
+        private readonly Dictionary<string, string[]> privateBetaPackages = new Dictionary<string, string[]>();
+        private VEXIQCDCLibWrapper.DeviceInfo devInfo;
+        private string botName;
+        private string currentFWFile;
+        private int currentMajor, currentMinor, currentBuild, currentBeta;
+        private Version latestUtilVersion;
+        private System.Windows.Forms.Timer retryTimer;
+        private int dldPort;
+        private bool statusFlashToggle, updateOverride, blink;
+
+        public frmMiniMainForm()
+        {
+            InitializeComponent();
+            foreach (string arg in Environment.GetCommandLineArgs())
+            {
+                switch (arg.ToLowerInvariant())
+                {
+                    case "/advanced":
+                        advancedMode = true;
+                        break;
+                    case "/token":
+                        Token = true;
+                        break;
+                    case "/skipfirmwarev2":
+                        skipFirmwareV2 = true;
+                        break;
+                }
+            }
+            for (int i = 0; i < portImages.Length; i++)
+            {
+                portImages[i] = new PictureBox { Location = new Point(12 + i % 6 * 56, 190 + i / 6 * 56), Size = new Size(48, 48), Visible = false };
+                pnlAdvanced.Controls.Add(portImages[i]);
+            }
+            if (!advancedMode)
+            {
+                ClientSize = new Size(ClientSize.Width, pnlAdvanced.Top);
+            }
+            UpdateUI();
+        }
+
+        private void frmMiniMainForm_Load(object sender, EventArgs e)
+        {
+            SearchWeb();
+            deviceTimer.Start();
+        }
+
         private bool checkDeviceVersionsToFile(string vexosFile)
         {
 
@@ -754,7 +816,8 @@ namespace winVEXOSUtil
                 if (((MouseEventArgs)e).Button == MouseButtons.Right)
                 {
                     // A right click goes back one state and wraps from the first state to
-                    // V2AdvUpToDate. A left click goes forward and wraps after 27 to WebSearch.
+                    // V2AdvUpToDate. A left click goes forward and wraps after V2AdvUpToDate to
+                    // WebSearch.
                     if ((int)state > 0)
                     {
                         state -= 1;
@@ -766,7 +829,7 @@ namespace winVEXOSUtil
                 }
                 if (((MouseEventArgs)e).Button == MouseButtons.Left)
                 {
-                    if ((int)state < 27)
+                    if ((int)state < (int)UIState.V2AdvUpToDate)
                     {
                         state += 1;
                     }
@@ -786,6 +849,300 @@ namespace winVEXOSUtil
         private void button2_Click(object sender, EventArgs e)
         {
             VEXIQCDCLibWrapper.SetDeviceDownloadMode(false);
+        }
+
+        /// <summary>
+        /// Shows the texts and controls of the current state.
+        /// </summary>
+        private void UpdateUI()
+        {
+            bool updating = state == UIState.V1AdvUpdating || state == UIState.V2AdvUpdating;
+            bool upToDate = state == UIState.V1AdvUpToDate || state == UIState.V2AdvUpToDate;
+            string[] infoTexts =
+            {
+                Resources.strWebSearch, Resources.strNoWeb, Resources.strUtilNeedsUpdate, Resources.strUtilUpdateDownloading,
+                Resources.strDownloadError, Resources.strConnectDevice, Resources.strSelectUI, Resources.strUpdateingVEXos,
+                Resources.strUpdateingVEXos, Resources.strLostPower, Resources.strLostPower, Resources.strUpToDate, Resources.strUpToDate
+            };
+            string[] mainButtonTexts = { Resources.strWorkOffline, Resources.strDownloadUpdate, Resources.strCancel, Resources.strOK };
+            lblInfo1.Text = lblAdvancedScreen.Text = infoTexts[(int)state];
+            cmdMainButton.Visible = state >= UIState.NoWeb && state <= UIState.DownloadError;
+            cmdMainButton.Text = cmdMainButton.Visible ? mainButtonTexts[state - UIState.NoWeb] : string.Empty;
+            cmdTextUI.Visible = cmdGraphicalUI.Visible = state == UIState.V2SelectUI;
+            progBrainUpdate.Visible = progAdvBrainUpdate.Visible = updating;
+            txtVEXosPath.Visible = cmdBrowse.Visible = cmdInstallVEXos.Visible = upToDate;
+            lblUnlock.Visible = upToDate && dgvPrivateBeta.Rows.Count == 0;
+            dgvPrivateBeta.Visible = upToDate && dgvPrivateBeta.Rows.Count > 0;
+            pnlAdvanced.Visible = advancedMode;
+            lblState.Visible = button1.Visible = button2.Visible = Token;
+            lblState.Text = state.ToString();
+            StatusTimer.Enabled = updating || state == UIState.V1AdvLostPower || state == UIState.V2AdvLostPower;
+            if (!StatusTimer.Enabled)
+            {
+                lblInfo1.ForeColor = Color.Black;
+                dldPort = 0;
+            }
+        }
+
+        /// <summary>
+        /// Reads the server's catalogs and downloads the latest package of each product off the UI
+        /// thread.
+        /// </summary>
+        private void SearchWeb()
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                Dictionary<string, string> files = new Dictionary<string, string>();
+                Version utilVersion = null;
+                try
+                {
+                    utilVersion = new Version(VEXDownloader.DownloadString(Settings.Default.ServerURL + "utility/catalog.txt").Trim());
+                    foreach (string code in new[] { "IQ", "IQ2" })
+                    {
+                        string name = VEXDownloader.DownloadString(Settings.Default.ServerURL + code + "/catalog.txt").Trim();
+                        string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "winVEXOSUtil", code)).FullName;
+                        files[code] = Path.Combine(folder, name + ".vexos");
+                        VEXDownloader.DownloadFile(Settings.Default.ServerURL + code + "/" + name + ".vexos", files[code]);
+                    }
+                }
+                catch (Exception exc)
+                {
+                    VEXIQCDCLibWrapper.LogError(string.Format("Web search failed: {0}", exc.Message));
+                    files = null;
+                }
+                BeginInvoke((MethodInvoker)delegate { WebSearchDone(files, utilVersion); });
+            });
+        }
+
+        /// <summary>
+        /// A failed search gives NoWeb and tries again in 10 seconds. The result is dropped when the
+        /// main button has already gone on offline.
+        /// </summary>
+        private void WebSearchDone(Dictionary<string, string> files, Version utilVersion)
+        {
+            if (state != UIState.WebSearch && state != UIState.NoWeb)
+            {
+                return;
+            }
+            if (files == null)
+            {
+                if (retryTimer == null)
+                {
+                    retryTimer = new System.Windows.Forms.Timer(components) { Interval = 10000 };
+                    retryTimer.Tick += delegate { retryTimer.Stop(); SearchWeb(); };
+                }
+                retryTimer.Start();
+                state = UIState.NoWeb;
+            }
+            else
+            {
+                foreach (KeyValuePair<string, string> file in files)
+                {
+                    latestFWFiles[file.Key] = file.Value;
+                }
+                latestUtilVersion = utilVersion;
+                state = utilVersion > Assembly.GetExecutingAssembly().GetName().Version ? UIState.UtilNeedsUpdate : UIState.ConnectDevice;
+            }
+            UpdateUI();
+        }
+
+        /// <summary>
+        /// Downloads the newer version of this program into the temp path, starts it and closes.
+        /// </summary>
+        private void downloadUpdateFile()
+        {
+            state = UIState.UtilUpdateDownloading;
+            UpdateUI();
+            string file = Path.Combine(Path.GetTempPath(), latestUtilVersion + ".exe");
+            VEXDownloader.DownloadFileAsync(Settings.Default.ServerURL + "utility/" + latestUtilVersion + ".exe", file, (sender, e) =>
+            {
+                // An abort keeps the state that the main button set.
+                if (e.Cancelled)
+                {
+                    return;
+                }
+                Exception error = e.Error;
+                if (error == null)
+                {
+                    try
+                    {
+                        Process.Start(file);
+                        Close();
+                        return;
+                    }
+                    catch (Exception exc)
+                    {
+                        error = exc;
+                    }
+                }
+                VEXIQCDCLibWrapper.LogError(string.Format("Utility update failed: {0}", error.Message));
+                state = UIState.DownloadError;
+                UpdateUI();
+            });
+        }
+
+        /// <summary>
+        /// Watches the brain from ConnectDevice on: checks it against the package of its product and
+        /// starts or offers an update, follows an update to its end, and notices a lost brain.
+        /// </summary>
+        private void deviceTimer_Tick(object sender, EventArgs e)
+        {
+            if (state < UIState.ConnectDevice || state == UIState.V2SelectUI)
+            {
+                return;
+            }
+            VEXIQCDCLibWrapper.DeviceInfo info;
+            bool brainSeen = VEXIQCDCLibWrapper.GetDeviceInfo(out info);
+            if (state == UIState.V1AdvUpdating || state == UIState.V2AdvUpdating)
+            {
+                if (!brainSeen)
+                {
+                    state = state == UIState.V1AdvUpdating ? UIState.V1AdvLostPower : UIState.V2AdvLostPower;
+                }
+                else if (VEXIQCDCLibWrapper.GetDldState() == VEXIQCDCLibWrapper.DownloadState.DLD_DONE)
+                {
+                    state = UIState.ConnectDevice;
+                }
+            }
+            else if (state == UIState.V1AdvLostPower || state == UIState.V2AdvLostPower)
+            {
+                if (brainSeen)
+                {
+                    state = UIState.ConnectDevice;
+                }
+            }
+            else if (!brainSeen)
+            {
+                state = UIState.ConnectDevice;
+            }
+            else
+            {
+                devInfo = info;
+                botName = info.Name;
+                string file;
+                bool known = latestFWFiles.TryGetValue(VEXProducts.GetProdCode((int)info.ProductID, info.HarwareVersion), out file);
+                if (known)
+                {
+                    setLatestFWFileFromFile(file);
+                }
+                if (checkDeviceUpToDate(devInfo) || !known)
+                {
+                    state = info.HarwareVersion == 2 ? UIState.V2AdvUpToDate : UIState.V1AdvUpToDate;
+                }
+                else if (info.HarwareVersion == 2)
+                {
+                    state = UIState.V2SelectUI;
+                }
+                else
+                {
+                    StartUpdate(false, false);
+                    return;
+                }
+            }
+            UpdateUI();
+        }
+
+        private void StartUpdate(bool graphicalUI, bool skipFirmware)
+        {
+            VEXIQCDCLibWrapper.StartDownload(currentFWFile, graphicalUI, skipFirmware);
+            state = devInfo.HarwareVersion == 2 ? UIState.V2AdvUpdating : UIState.V1AdvUpdating;
+            UpdateUI();
+        }
+
+        /// <summary>
+        /// True for a package that parses and is for the brain's hardware.
+        /// </summary>
+        private bool ValidateFWFile(bool isV2, string file)
+        {
+            VEXOSFileManager vexManager = new VEXOSFileManager();
+            try
+            {
+                return vexManager.ParseZip(file) && vexManager.HardwareVersion == (isV2 ? 2 : 1);
+            }
+            catch (Exception exc)
+            {
+                VEXIQCDCLibWrapper.LogError(string.Format("Invalid package file: {0} Error: {1}", file, exc.Message));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Makes the file the package to check against. A package that does not parse leaves the
+        /// versions at 0, which counts any brain as current.
+        /// </summary>
+        private void setLatestFWFileFromFile(string file)
+        {
+            VEXOSFileManager vexManager = new VEXOSFileManager();
+            currentFWFile = file;
+            try
+            {
+                vexManager.ParseZip(file);
+            }
+            catch (Exception exc)
+            {
+                VEXIQCDCLibWrapper.LogError(string.Format("Error parsing package file: {0} Error: {1}", file, exc.Message));
+            }
+            currentMajor = vexManager.SystemMajorVersion;
+            currentMinor = vexManager.SystemMinorVersion;
+            currentBuild = vexManager.SystemBuildVersion;
+            currentBeta = vexManager.SystemBetaVersion;
+        }
+
+        /// <summary>
+        /// Reads the names of the private beta packages with the sign-in's credentials.
+        /// </summary>
+        private bool syncPrivateBetaCatalogs(string code)
+        {
+            try
+            {
+                privateBetaPackages[code] = VEXDownloader.DownloadString(Settings.Default.ServerURL + "private/" + code + "/catalog.txt")
+                    .Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                return true;
+            }
+            catch (Exception exc)
+            {
+                VEXIQCDCLibWrapper.LogError(string.Format("Private beta catalog failed: {0}", exc.Message));
+                return false;
+            }
+        }
+
+        private void fillPrivateBetaGrid(string code)
+        {
+            dgvPrivateBeta.Rows.Clear();
+            foreach (string name in privateBetaPackages[code])
+            {
+                dgvPrivateBeta.Rows.Add(name);
+            }
+            dgvPrivateBeta.Visible = true;
+            lblUnlock.Visible = false;
+        }
+
+        private void SetTooltip(Control control, string text)
+        {
+            toolTip.SetToolTip(control, text);
+        }
+
+        private string GetIQDeviceTypeName(VEXIQCDCLibWrapper.DeviceID id)
+        {
+            switch (id)
+            {
+                case VEXIQCDCLibWrapper.DeviceID.IQ_MOTOR:
+                    return Resources.strMotor;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_LED:
+                    return Resources.strTouchLED;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_RGB:
+                    return Resources.strColorSensor;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_BUMPER:
+                    return Resources.strBumper;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_GYRO:
+                    return Resources.strGyro;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_SONAR:
+                    return Resources.strDistanceSensor;
+                case VEXIQCDCLibWrapper.DeviceID.IQ_VISION:
+                    return Resources.strVisionSensor;
+                default:
+                    return Resources.strUnknownDevice;
+            }
         }
     }
 }
