@@ -115,6 +115,7 @@ namespace winVEXOSUtil
             lblAdvancedScreen.Size = new Size(496, 20);
             progAdvBrainUpdate.Location = new Point(12, 160);
             progAdvBrainUpdate.Size = new Size(496, 20);
+            toolTip.ShowAlways = true;
             StatusTimer.Interval = 500;
             StatusTimer.Tick += StatusTimer_Tick;
             deviceTimer.Interval = 1000;
