@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 
 using winVEXOSUtil.Properties;
@@ -25,35 +25,24 @@ namespace winVEXOSUtil
         private bool skipFirmwareV2;
         private readonly PictureBox[] portImages = new PictureBox[12];
         // The latest package downloaded for each product code.
-        private readonly Dictionary<string, string> latestFWFiles = new Dictionary<string, string>();
+        private Dictionary<string, string> latestFWFiles = new Dictionary<string, string>();
         private readonly Dictionary<string, string[]> privateBetaPackages = new Dictionary<string, string[]>();
         private VEXIQCDCLibWrapper.DeviceInfo devInfo;
         private string botName;
         private string currentFWFile;
         private int currentMajor, currentMinor, currentBuild, currentBeta;
         private Version latestUtilVersion;
-        private System.Windows.Forms.Timer retryTimer;
+        private Timer retryTimer;
         private int dldPort;
         private bool statusFlashToggle, updateOverride, blink;
 
         public frmMiniMainForm()
         {
             InitializeComponent();
-            foreach (string arg in Environment.GetCommandLineArgs())
-            {
-                switch (arg.ToLowerInvariant())
-                {
-                    case "/advanced":
-                        advancedMode = true;
-                        break;
-                    case "/token":
-                        Token = true;
-                        break;
-                    case "/skipfirmwarev2":
-                        skipFirmwareV2 = true;
-                        break;
-                }
-            }
+            List<string> args = Environment.GetCommandLineArgs().Select(arg => arg.ToLowerInvariant()).ToList();
+            advancedMode = args.Contains("/advanced");
+            Token = args.Contains("/token");
+            skipFirmwareV2 = args.Contains("/skipfirmwarev2");
             for (int i = 0; i < portImages.Length; i++)
             {
                 portImages[i] = new PictureBox { Location = new Point(12 + i % 6 * 56, 190 + i / 6 * 56), Size = new Size(48, 48), Visible = false };
@@ -890,7 +879,7 @@ namespace winVEXOSUtil
         /// </summary>
         private void SearchWeb()
         {
-            ThreadPool.QueueUserWorkItem(delegate
+            System.Threading.ThreadPool.QueueUserWorkItem(delegate
             {
                 Dictionary<string, string> files = new Dictionary<string, string>();
                 Version utilVersion = null;
@@ -928,7 +917,7 @@ namespace winVEXOSUtil
             {
                 if (retryTimer == null)
                 {
-                    retryTimer = new System.Windows.Forms.Timer(components) { Interval = 10000 };
+                    retryTimer = new Timer(components) { Interval = 10000 };
                     retryTimer.Tick += delegate { retryTimer.Stop(); SearchWeb(); };
                 }
                 retryTimer.Start();
@@ -936,10 +925,7 @@ namespace winVEXOSUtil
             }
             else
             {
-                foreach (KeyValuePair<string, string> file in files)
-                {
-                    latestFWFiles[file.Key] = file.Value;
-                }
+                latestFWFiles = files;
                 latestUtilVersion = utilVersion;
                 state = utilVersion > Assembly.GetExecutingAssembly().GetName().Version ? UIState.UtilNeedsUpdate : UIState.ConnectDevice;
             }
