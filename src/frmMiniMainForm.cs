@@ -1007,7 +1007,7 @@ namespace winVEXOSUtil
                 botName = info.Name;
                 string file;
                 bool known = latestFWFiles.TryGetValue(VEXProducts.GetProdCode((int)info.ProductID, info.HarwareVersion), out file);
-                if (known)
+                if (known && file != currentFWFile)
                 {
                     setLatestFWFileFromFile(file);
                 }
