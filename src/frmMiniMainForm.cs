@@ -149,11 +149,11 @@ namespace winVEXOSUtil
                     // counts as current, whatever its version.
                     bResults = (min1 == dev.Version) && (bld1 == dev.BetaVersion) && (dev.Mode == VEXIQCDCLibWrapper.DeviceMode.RAM);
                     // The bootloader version is checked only for package system versions above
-                    // 2.0.1. For example, 2.0.1 skips it, while 2.0.2 and 2.1.0 check it. Any 1.x
-                    // package never checks it.
+                    // 2.0.1. For example, 2.0.1 skips it, while 2.0.2, 2.1.0 and 3.0.0 check it.
+                    // Any 1.x package never checks it.
                     if(vexManager.SystemMajorVersion > 1)
                     {
-                        if(vexManager.SystemMinorVersion > 0 ||  vexManager.SystemBuildVersion > 1)
+                        if(vexManager.SystemMajorVersion > 2 || vexManager.SystemMinorVersion > 0 ||  vexManager.SystemBuildVersion > 1)
                         {
                             bResults &= dev.BootVersion == maj2;
                         }

@@ -88,6 +88,11 @@ namespace winVEXOSUtil.Tests
             File.Delete(Path.Combine(dir, "brain.txt"));
             Tick();
             Assert.Equal("ConnectDevice", State);
+
+            Package(V2Package.Replace("2.1.0.3", "3.0.0.0"), "IQ2");
+            Brain(V2Brain.Replace("RAM 2", "RAM 1") + "3.0.0.0\n");
+            Tick();
+            Assert.Equal("V2SelectUI", State);
         }
 
         [Fact]
