@@ -628,7 +628,7 @@ namespace winVEXOSUtil
         {
             if (state != UIState.V2AdvLostPower && state != UIState.V1AdvLostPower)
             {
-                UpadateStatus();
+                UpdateStatus();
                 lblInfo1.ForeColor = blink ? Color.Red : Color.Black;
                 blink = !blink;
                 return;
@@ -641,10 +641,10 @@ namespace winVEXOSUtil
             }
         }
 
-        private void UpadateStatus()
+        private void UpdateStatus()
         {
             int prog = VEXIQCDCLibWrapper.GetProgressValue();
-            VEXIQCDCLibWrapper.DownloadState dldProt = VEXIQCDCLibWrapper.GetDldState();
+            VEXIQCDCLibWrapper.DownloadState dldState = VEXIQCDCLibWrapper.GetDldState();
 
             // Values outside the bar's range are dropped, because setting them on a ProgressBar
             // throws. Both bars always show the same value.
@@ -655,7 +655,7 @@ namespace winVEXOSUtil
 
             // Once a V1 device download is seen, updateOverride stays set, so the brain is drawn
             // as current for the rest of the run.
-            if (dldProt == VEXIQCDCLibWrapper.DownloadState.DLD_V1_DEVICES)
+            if (dldState == VEXIQCDCLibWrapper.DownloadState.DLD_V1_DEVICES)
             {
                 updateOverride = true;
             }
