@@ -374,7 +374,7 @@ namespace winVEXOSUtil
             switch (rType)
             {
                 case VEXIQCDCLibWrapper.RadioType.Radio_Smart:
-                    brainTxt = string.Format("{0} {1} {2}", Resources.strRobotBrain, Resources.strSmartRadio, Resources.strInstalled); ;
+                    brainTxt = string.Format("{0} {1} {2}", Resources.strRobotBrain, Resources.strSmartRadio, Resources.strInstalled);
                     SetTooltip(pbAdvBrain, brainTxt);
                     SetTooltip(lblAdvancedScreen, brainTxt);
                     if (brainUpToDate)
@@ -590,10 +590,10 @@ namespace winVEXOSUtil
             {
                 return true;
             }
-            return ((currentBeta == devInfo.BetaVersion &&
+            return currentBeta == devInfo.BetaVersion &&
                     currentBuild == devInfo.BuildVersion &&
                     currentMinor == devInfo.MinorVersion &&
-                    currentMajor == devInfo.MajorVersion));
+                    currentMajor == devInfo.MajorVersion;
 
         }
 
@@ -650,7 +650,7 @@ namespace winVEXOSUtil
             // throws. Both bars always show the same value.
             if (prog >= progBrainUpdate.Minimum && prog <= progBrainUpdate.Maximum)
             {
-                progAdvBrainUpdate.Value = (progBrainUpdate.Value = prog);
+                progAdvBrainUpdate.Value = progBrainUpdate.Value = prog;
             }
 
             // Once a V1 device download is seen, updateOverride stays set, so the brain is drawn
@@ -721,9 +721,9 @@ namespace winVEXOSUtil
                     // Private beta catalogs are looked up by the product code of the connected
                     // brain. A failed sync shows the login failure message and leaves the unlock
                     // link visible.
-                    if (syncPrivateBetaCatalogs(VEXProducts.GetProdCode((int)devInfo.ProductID, devInfo.HarwareVersion)))
+                    if (syncPrivateBetaCatalogs(VEXProducts.GetProdCode(devInfo.ProductID, devInfo.HarwareVersion)))
                     {
-                        fillPrivateBetaGrid(VEXProducts.GetProdCode((int)devInfo.ProductID, devInfo.HarwareVersion));
+                        fillPrivateBetaGrid(VEXProducts.GetProdCode(devInfo.ProductID, devInfo.HarwareVersion));
                     }
                     else
                     {
@@ -807,7 +807,7 @@ namespace winVEXOSUtil
                     // A right click goes back one state and wraps from the first state to
                     // V2AdvUpToDate. A left click goes forward and wraps after V2AdvUpToDate to
                     // WebSearch.
-                    if ((int)state > 0)
+                    if ((int)state > (int)UIState.WebSearch)
                     {
                         state -= 1;
                     }
@@ -1006,7 +1006,7 @@ namespace winVEXOSUtil
                 devInfo = info;
                 botName = info.Name;
                 string file;
-                bool known = latestFWFiles.TryGetValue(VEXProducts.GetProdCode((int)info.ProductID, info.HarwareVersion), out file);
+                bool known = latestFWFiles.TryGetValue(VEXProducts.GetProdCode(info.ProductID, info.HarwareVersion), out file);
                 if (known && file != currentFWFile)
                 {
                     setLatestFWFileFromFile(file);
